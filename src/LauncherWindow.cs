@@ -76,7 +76,7 @@ internal sealed class LauncherWindow : Form
             {
                 engine.Check(token);
                 var upgrade = engine.LauncherUpgrade(token);
-                if (upgrade != null) { Process.Start(new ProcessStartInfo(upgrade, "--wait-for=" + Process.GetCurrentProcess().Id + " --manifest=" + manifest + (test ? " --test --root=\"" + engine.Root + "\"" : "")) { UseShellExecute = false }).Dispose(); Ui(Close); return; }
+                if (upgrade != null) { Process.Start(new ProcessStartInfo(upgrade, "--wait-for=" + Process.GetCurrentProcess().Id + " --manifest=" + manifest.AbsoluteUri + (test ? " --test --root=\"" + engine.Root + "\"" : "")) { UseShellExecute = false }).Dispose(); Ui(Close); return; }
                 engine.Install(token);
                 Ui(() => { ready = true; play.Enabled = true; Working = false; });
             }
