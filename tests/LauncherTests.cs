@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Runtime.Serialization.Json;
 using System.Threading;
 using Xunit;
 
@@ -24,11 +23,9 @@ public class LauncherTests
     [Fact]
     public void Client_launcher_starts_the_game_beside_it()
     {
-        var folder = Stand.Dir(); var data = Path.Combine(Stand.Dir(), "mes données");
-        foreach (var file in Directory.GetFiles(Path.Combine(Stand.Bin, "Launcher"), "*", SearchOption.AllDirectories))
-        { var copy = folder + file.Substring(Path.Combine(Stand.Bin, "Launcher").Length); Directory.CreateDirectory(Path.GetDirectoryName(copy)); File.Copy(file, copy); }
+        var folder = Stand.Copy("Launcher"); var data = Path.Combine(Stand.Dir(), "mes données");
         ClientConfig config;
-        using (var s = File.OpenRead(Path.Combine(folder, "serveur.json"))) config = (ClientConfig)new DataContractJsonSerializer(typeof(ClientConfig)).ReadObject(s);
+        using (var s = File.OpenRead(Path.Combine(folder, "serveur.json"))) config = UpdateEngine.ReadJson<ClientConfig>(s);
         var start = new ProcessStartInfo(Path.Combine(folder, "Launcher.exe")) { UseShellExecute = false };
         start.EnvironmentVariables["XDG_DATA_HOME"] = data;
         using (var launcher = Process.Start(start)) Assert.True(launcher.WaitForExit(30000));

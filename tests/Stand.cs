@@ -16,13 +16,22 @@ static class Stand
     public static string Dir() { var dir = Path.Combine(Path.GetTempPath(), "bravobex-tests", Guid.NewGuid().ToString("N")); Directory.CreateDirectory(dir); return dir; }
 
     /// <summary>
-    /// The game stand-in at both executable paths and as the components installer, and a data file.
+    /// A copy of one folder of bin/ in a new temporary folder.
+    /// </summary>
+    public static string Copy(string name)
+    {
+        var from = Path.Combine(Bin, name); var to = Dir();
+        foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+        { var copy = to + file.Substring(from.Length); Directory.CreateDirectory(Path.GetDirectoryName(copy)); File.Copy(file, copy); }
+        return to;
+    }
+
+    /// <summary>
+    /// The sample game build, with a data file.
     /// </summary>
     public static string Build()
     {
-        var build = Dir();
-        foreach (var path in new[] { "Jeu/Bravobex.exe", "Jeu/Bravobex/Binaries/Win64/Bravobex.exe", "Jeu/Engine/Extras/Redist/en-us/vc_redist.x64.exe" })
-        { var file = Path.Combine(build, path); Directory.CreateDirectory(Path.GetDirectoryName(file)); File.Copy(Game, file); }
+        var build = Copy("sample");
         File.WriteAllBytes(Path.Combine(build, "Jeu/data.pak"), Enumerable.Range(0, 10000).Select(i => (byte)(i * 7)).ToArray());
         return build;
     }
