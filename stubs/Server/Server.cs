@@ -39,13 +39,13 @@ public sealed class UpdateServer
 
     private void Answer(HttpListenerContext c)
     {
-        var path = c.Request.Url.AbsolutePath; var res = c.Response; string file;
+        var path = c.Request.Url.AbsolutePath; var res = c.Response; var hash = path.Substring(path.LastIndexOf('/') + 1); string file;
         if (path == "/launcher/manifest.json") Send(res, Json(Manifest()));
-        else if (path.StartsWith("/launcher/files/") && files.TryGetValue(path.Substring(16), out file))
+        else if (path == "/launcher/files/" + hash && files.TryGetValue(hash, out file))
         {
             // Only "bytes=N-" is resumed, and only while If-Range, if sent, still names this file.
             var bytes = File.ReadAllBytes(file); long from = 0; var range = c.Request.Headers["Range"]; var ifRange = c.Request.Headers["If-Range"];
-            if (range == null || !range.StartsWith("bytes=") || !range.EndsWith("-") || !long.TryParse(range.Substring(6, range.Length - 7), out from) || from >= bytes.Length || (ifRange != null && ifRange != "\"" + path.Substring(16) + "\"")) from = 0;
+            if (range == null || !range.StartsWith("bytes=") || !range.EndsWith("-") || !long.TryParse(range.Substring(6, range.Length - 7), out from) || from >= bytes.Length || (ifRange != null && ifRange != "\"" + hash + "\"")) from = 0;
             else { res.StatusCode = 206; res.AddHeader("Content-Range", "bytes " + from + "-" + (bytes.Length - 1) + "/" + bytes.Length); }
             Send(res, bytes.Skip((int)from).ToArray());
         }
