@@ -1,13 +1,6 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using System.Drawing.Imaging;
-using System.IO.Compression;
-using System.Linq;
-using System.Runtime.Serialization.Json;
-using System.Security.Cryptography;
-using System.Security.Principal;
-using System.Threading;
 using System.Windows.Forms;
 
 internal sealed class InkProgress : Control
