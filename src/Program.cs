@@ -43,8 +43,8 @@ internal static class Launcher {
         req.Timeout = 700;
         req.ReadWriteTimeout = 700;
         using (var response = req.GetResponse())
-        using (var stream = new StreamReader(response.GetResponseStream()))
-            return stream.ReadToEnd();
+        using (var reader = new StreamReader(response.GetResponseStream()))
+            return reader.ReadToEnd();
     }
 
     internal static string DetermineApi(ClientConfig config) {
